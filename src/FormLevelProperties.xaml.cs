@@ -6,13 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Autodesk.AdvanceSteel.BuildingStructure;
 using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AdvanceSteel.DatabaseServices;
 using Autodesk.AdvanceSteel.DotNetRoots;
-using Autodesk.AdvanceSteel.DotNetRoots.Assertions;
-using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteel.Functions;
-using Autodesk.AdvanceSteel.CADAccess.Exceptions;
-using Xml;
 using Autodesk.AdvanceSteel.Geometry;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer

@@ -1,15 +1,10 @@
 using Autodesk.AdvanceSteel.BuildingStructure;
 using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AdvanceSteel.CADLink.Database;
 using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.Geometry;
 using System;
 using System.Windows.Forms;
-using Autodesk.AdvanceSteel.CADLink.Clr;
-using Autodesk.AdvanceSteel.Exchange;
-using DotNetRoots.Extensions;
 using Autodesk.AdvanceSteel.DotNetRoots.Units;
-using Autodesk.AdvanceSteel.Application;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer
 {

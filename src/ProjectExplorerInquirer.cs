@@ -611,6 +611,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                                 if (FolderCheckOutStatus.kSomeCheckedOut == tempResult)
                                 {
                                     result = tempResult;
+                                    LocalTransactionManager.EndSafeCode();
                                     return result;
                                 }
                                 else if (FolderCheckOutStatus.kAllCheckedOut == tempResult)

@@ -1,4 +1,3 @@
-using Autodesk.AdvanceSteel.Connection;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -7,16 +6,8 @@ using System.Windows.Controls.Primitives;
 
 
 using Autodesk.AdvanceSteel.DocumentManagement;
-using Autodesk.Connection.Framework;
-using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteel.Connection.Component;
-using Autodesk.AdvanceSteel.API;
-using Autodesk.AdvanceSteel.DotNetRoots.Extension.XamlIntegration;
 
-using AcCm = Autodesk.AutoCAD.Customization;
-using Autodesk.AutoCAD.Customization;
 using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AutoCAD.Windows;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer
 {

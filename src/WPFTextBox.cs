@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using Autodesk.AdvanceSteel.CADLink;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer
 {

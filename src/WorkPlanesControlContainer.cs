@@ -2,19 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using ASCADLinkMgd;
-using ASDatabaseMgd;
 using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AdvanceSteel.CADLink;
-using Autodesk.AdvanceSteel.Doc;
 using Autodesk.AdvanceSteel.DocumentManagement;
-using Autodesk.AdvanceSteel.CADLink.Database;
 using Autodesk.AdvanceSteel.Geometry;
-using Autodesk.AdvanceSteel.Modeler;
-using Autodesk.AdvanceSteel.Context;
-using Autodesk.AdvanceSteel.UI;
-using Autodesk.AdvanceSteel.Compatibility;
-using Asui = Autodesk.AdvanceSteel.UI;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer
 {

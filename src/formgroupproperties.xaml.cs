@@ -6,8 +6,6 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
     using System.Windows.Controls;
     using Autodesk.AdvanceSteel.CADAccess;
     using Autodesk.AdvanceSteel.ProjectExplorer;
-    using Autodesk.AdvanceSteel.Runtime;
-    using Autodesk.AdvanceSteel.Runtime.Library;
 
     public partial class FormGroupProperties : Window
     {
