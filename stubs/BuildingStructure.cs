@@ -117,7 +117,7 @@ namespace Autodesk.AdvanceSteel.BuildingStructure
 		/// <summary>Renames the item and its node.</summary>
 		public void SetStructureItemName(BuildingStructureItem item, string name)
 		{
-			var node = FindNode(TreeRoot, item);
+			var node = FindNode(item);
 			if (node != null)
 				node.Name = name;
 			_names[item] = name;
@@ -139,20 +139,12 @@ namespace Autodesk.AdvanceSteel.BuildingStructure
 		{
 			StructureItems.Remove(item);
 			_names.Remove(item);
-			FindParentNode(TreeRoot, item)?.RemoveChild(FindNode(TreeRoot, item));
+			FindParentNode(TreeRoot, item)?.RemoveChild(FindNode(item));
 		}
 
-		static BuildingStructureTreeObjectData FindNode(BuildingStructureTreeObjectData node, object relatedObject)
+		BuildingStructureTreeObjectData FindNode(BuildingStructureItem item)
 		{
-			if (node == null || node.RelatedObject == relatedObject)
-				return node;
-			foreach (var child in node.Childs)
-			{
-				var found = FindNode(child, relatedObject);
-				if (found != null)
-					return found;
-			}
-			return null;
+			return FindParentNode(TreeRoot, item)?.Childs.Find(child => child.RelatedObject == item);
 		}
 
 		static BuildingStructureTreeObjectData FindParentNode(BuildingStructureTreeObjectData node, object relatedObject)
