@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using System.Collections.Generic;
-using Autodesk.AdvanceSteel.ProjectExplorer.ProjectStructure;
 using Autodesk.AdvanceSteel.DotNetRoots;
 
 

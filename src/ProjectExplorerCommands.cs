@@ -1507,7 +1507,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                     {
                         // A structure item checks out the structure object itself, and name is not
                         // used for it.
-                        if (type == TreeViewItemType.kStructureItem)
+                        if (type == TreeViewItemType.kStructure)
                         {
                             CheckOutObject(bso.GetObjectId(), partialCO);
                         }

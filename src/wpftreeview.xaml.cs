@@ -1012,8 +1012,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             {
                                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
                                 // Erase is allowed only when the folder status is kAllCheckedOut
-                                // or kNotCheckedOut. A mixed or unchecked-out folder blocks it.
-                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotCheckedOut != status)
+                                // or kNotConnected. A mixed or unchecked-out folder blocks it.
+                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotConnected != status)
                                 {
                                     mnuItem.IsEnabled = false;
                                 }
@@ -1088,8 +1088,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             mnuItem.Click += ContextMenu_CheckOutFolderContents;
                             mnuItem.Tag = item.TVIName;
                             // Folder check-out is offered only when there is something left to
-                            // check out, which excludes kAllCheckedOut and kNotCheckedOut.
-                            if (FolderCheckOutStatus.kAllCheckedOut == status || FolderCheckOutStatus.kNotCheckedOut == status)
+                            // check out, which excludes kAllCheckedOut and kNotConnected.
+                            if (FolderCheckOutStatus.kAllCheckedOut == status || FolderCheckOutStatus.kNotConnected == status)
                             {
                                 mnuItem.IsEnabled = false;
                             }
@@ -1229,7 +1229,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             else
                             {
                                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotCheckedOut != status)
+                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotConnected != status)
                                 {
                                     mnuItem.IsEnabled = false;
                                 }
@@ -1297,7 +1297,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             mnuItem.Header = Utils.CreateStackPanelWithImageAndText(Utils.ReadPrompt(Strings.StringCheckOutFolderContents, "Check out"), "CheckOutFolderContents", this);
                             mnuItem.Click += ContextMenu_CheckOutFolderContents;
                             mnuItem.Tag = item.TVIName;
-                            if (FolderCheckOutStatus.kAllCheckedOut == status || FolderCheckOutStatus.kNotCheckedOut == status)
+                            if (FolderCheckOutStatus.kAllCheckedOut == status || FolderCheckOutStatus.kNotConnected == status)
                             {
                                 mnuItem.IsEnabled = false;
                             }
@@ -1557,7 +1557,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             else
                             {
                                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotCheckedOut != status)
+                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotConnected != status)
                                 {
                                     mnuItem.IsEnabled = false;
                                 }
@@ -1753,7 +1753,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             else
                             {
                                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotCheckedOut != status)
+                                if (FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotConnected != status)
                                 {
                                     mnuItem.IsEnabled = false;
                                 }
@@ -1895,7 +1895,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             else//panel checked out
                             {
                                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                                if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotCheckedOut != status)
+                                if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut != status && FolderCheckOutStatus.kNotConnected != status)
                                 {
                                     mnuItem.IsEnabled = false;
                                 }
@@ -1919,7 +1919,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             mnuItem.Click += ContextMenu_CheckOutFolderContents;
                             mnuItem.Tag = item.TVIName;
                             FolderCheckOutStatus status1 = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                            if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut == status1 || FolderCheckOutStatus.kNotCheckedOut == status1)
+                            if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut == status1 || FolderCheckOutStatus.kNotConnected == status1)
                             {
                                 mnuItem.IsEnabled = false;
                             }
