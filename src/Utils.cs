@@ -233,7 +233,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 			tree.SelectedTVItems.Clear();
 			tree.ActiveItem = null;
 			if (root != null)
-				AddItems(tree, tree.Items, root, expanded, selected);
+				AddItems(tree, tree.Items, root, BuildingStructureManager.getBuildingStructureManager()?.CurrentBSO, expanded, selected);
 		}
 
 		static void GetExpandedFolders(ItemCollection items, List<string> expanded)
@@ -246,9 +246,11 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 			}
 		}
 
-		static void AddItems(WPFTreeView tree, ItemCollection items, BuildingStructureTreeObjectData node, List<string> expanded, List<string> selected)
+		/// <summary>
+		/// current: the current structure; it and its current level are the active items.
+		/// </summary>
+		static void AddItems(WPFTreeView tree, ItemCollection items, BuildingStructureTreeObjectData node, BuildingStructureObject current, List<string> expanded, List<string> selected)
 		{
-			BuildingStructureObject current = BuildingStructureManager.getBuildingStructureManager()?.CurrentBSO;
 			foreach (BuildingStructureTreeObjectData child in node.Childs)
 			{
 				object related = child.RelatedObject;
@@ -256,7 +258,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 				items.Add(item);
 				if (related == null)
 				{
-					AddItems(tree, item.Items, child, expanded, selected);
+					AddItems(tree, item.Items, child, current, expanded, selected);
 					item.IsExpanded = expanded.Contains(child.Name);
 				}
 				else
