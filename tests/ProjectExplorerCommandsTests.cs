@@ -1,23 +1,12 @@
 using System.Linq;
 using Autodesk.AdvanceSteel.BuildingStructure;
-using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.ProjectExplorer;
 using Xunit;
 
 namespace ProjectExplorer.Tests
 {
-	public class ProjectExplorerCommandsTests
+	public class ProjectExplorerCommandsTests : DrawingTests
 	{
-		const string StructureName = "Structure 1";
-		readonly Document _drawing = new();
-		readonly BuildingStructureObject _structure;
-
-		public ProjectExplorerCommandsTests()
-		{
-			DocumentManager.SetCurrentDocument(_drawing);
-			_structure = BuildingStructureObject.Create(_drawing.StructureManager.ListObject, StructureName);
-		}
-
 		void Levels(params string[] names)
 		{
 			foreach (var name in names)

@@ -1,22 +1,11 @@
 using Autodesk.AdvanceSteel.BuildingStructure;
-using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.ProjectExplorer;
 using Xunit;
 
 namespace ProjectExplorer.Tests
 {
-	public class ProjectExplorerInquirerTests
+	public class ProjectExplorerInquirerTests : DrawingTests
 	{
-		const string StructureName = "Structure 1";
-		readonly Document _drawing = new();
-		readonly BuildingStructureObject _structure;
-
-		public ProjectExplorerInquirerTests()
-		{
-			DocumentManager.SetCurrentDocument(_drawing);
-			_structure = BuildingStructureObject.Create(_drawing.StructureManager.ListObject, StructureName);
-		}
-
 		LevelObject Level(string name, double altitude, LevelObject levelBelow = null)
 		{
 			return LevelObject.Create(_structure.LevelTreeObject, name, altitude, null, levelBelow);
