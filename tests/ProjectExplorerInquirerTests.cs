@@ -1,4 +1,7 @@
+using System;
 using Autodesk.AdvanceSteel.BuildingStructure;
+using Autodesk.AdvanceSteel.DocumentManagement;
+using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using Autodesk.AdvanceSteel.ProjectExplorer;
 using Xunit;
 
@@ -25,6 +28,30 @@ namespace ProjectExplorer.Tests
 				folder.InsertChild(node, folder.Childs.Count);
 			}
 			return folder;
+		}
+
+		[Fact]
+		public void EachDrawingHasItsOwnPalettesAndAnEmptyOneIsGivenAStructure()
+		{
+			var first = ProjectExplorerInquirer.GetCurrentBuildingStructureManager();
+			var empty = new Document();
+			DocumentManager.SetCurrentDocument(empty);
+			var second = ProjectExplorerInquirer.GetCurrentBuildingStructureManager();
+
+			// As the structures tree's fill does on a drawing with no structure and none current.
+			Assert.Empty(ProjectExplorerInquirer.GetStructures());
+			Assert.Equal("", ProjectExplorerInquirer.GetActiveStructureName());
+			ProjectExplorerCommands.CreateStructure("Structure 1");
+			var structures = ProjectExplorerInquirer.GetStructures();
+			ProjectExplorerCommands.ActivateStructure(structures[0].Parent.GetStructureName(structures[0]));
+			Assert.Equal("Structure 1", ProjectExplorerInquirer.GetActiveStructureName());
+			Assert.Equal(0, empty.LockCount);
+
+			// The containers keep each drawing's palettes under its manager's id.
+			DocumentManager.SetCurrentDocument(_drawing);
+			Assert.NotEqual(IntPtr.Zero, second);
+			Assert.NotEqual(first, second);
+			Assert.Equal(first, ProjectExplorerInquirer.GetCurrentBuildingStructureManager());
 		}
 
 		[Fact]
@@ -111,6 +138,9 @@ namespace ProjectExplorer.Tests
 		[Fact]
 		public void ALevelHasAnAltitudeOnlyWhenItIsParallelToXoY()
 		{
+			// The level dialogs' length boxes (TextBoxWithUnits) start from this altitude and show
+			// it in the drawing's units; it comes in the drawing's lengths whatever those are.
+			_drawing.Units = new UnitsSet(new Unit("m", 1000));
 			Level("Level 1", 3500);
 			Level("Tilted", 6000).MainWorkingPlane.IsHorizontal = false;
 
