@@ -22,6 +22,12 @@ namespace ProjectExplorer.Tests
 			_drawing.StructureManager.CurrentBSO = _structure;
 		}
 
+		/// <summary>A level of the structure, at the altitude, on the level below given.</summary>
+		protected LevelObject Level(string name, double altitude, LevelObject levelBelow = null)
+		{
+			return LevelObject.Create(_structure.LevelTreeObject, name, altitude, null, levelBelow);
+		}
+
 		/// <summary>
 		/// A job that goes on into the palettes (Utils.FocusToAcad) cannot end its safe-code
 		/// blocks here; they are closed so that the next test starts outside any.

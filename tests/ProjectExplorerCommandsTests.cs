@@ -11,7 +11,7 @@ namespace ProjectExplorer.Tests
 		void Levels(params string[] names)
 		{
 			foreach (var name in names)
-				LevelObject.Create(_structure.LevelTreeObject, name, 0, null, null);
+				Level(name, 0);
 		}
 
 		BuildingStructureTreeObjectData LevelRoot => _structure.LevelTreeObject.TreeRoot;
@@ -24,11 +24,6 @@ namespace ProjectExplorer.Tests
 		BuildingStructureTreeObjectData Folder(string name, BuildingStructureTreeObjectData parent = null)
 		{
 			return ProjectExplorerCommands.CreateFolder(StructureName, name, parent, TreeViewType.kLevel);
-		}
-
-		LevelObject Level(string name, double altitude, LevelObject levelBelow = null)
-		{
-			return LevelObject.Create(_structure.LevelTreeObject, name, altitude, null, levelBelow);
 		}
 
 		/// <summary>An item with two objects linked to it.</summary>

@@ -9,11 +9,6 @@ namespace ProjectExplorer.Tests
 {
 	public class ProjectExplorerInquirerTests : DrawingTests
 	{
-		LevelObject Level(string name, double altitude, LevelObject levelBelow = null)
-		{
-			return LevelObject.Create(_structure.LevelTreeObject, name, altitude, null, levelBelow);
-		}
-
 		/// <summary>A folder node under the parent, holding the nodes of the named items, taken from the level tree's root.</summary>
 		BuildingStructureTreeObjectData Folder(BuildingStructureTreeObjectData parent, string name, params string[] itemNames)
 		{
