@@ -131,11 +131,11 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
       RadioLevelBelow.IsEnabled = true;
       CurrentBSOName = strCurrentBsoName;
       // The remembered direction and height are used only when their system-menu toggles are on.
-      // Otherwise the dialog starts with Above and the settings default.
+      // Otherwise the dialog starts in the caller's direction and with the settings default.
       if (Utils.HoldCreateAbove)
         CreateAbove = Utils.lastLevelAbove;
       else
-        CreateAbove = true;
+        CreateAbove = createAbove;
 
       if (Utils.HoldHeight)
         DefaultHeight = Utils.FormLevelCreationDefaultHeight;
@@ -244,6 +244,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
       // each other.
       ControlAltitudeValue.TextChanged += ControlAltitudeValue_TextChanged;
       ControlHeightValue.TextChanged += ControlHeightValue_TextChanged;
+      ControlAltitudeValue.ValueChanged += ControlAltitudeValue_ValueChanged;
+      ControlHeightValue.ValueChanged += ControlHeightValue_ValueChanged;
       {
         IsParallel = bParallel;
         SelectedItem = refLevelName;
