@@ -1099,11 +1099,15 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
                 if (formLevelCreation.ShowDialog() == true)
                 {
-                    if (null != ProjectExplorerCommands.CreateLevelBelow(treeViewStructure.ActiveItemName, formLevelCreation.LevelName,
-                            formLevelCreation.LevelHeight, formLevelCreation.LevelAltitude, formLevelCreation.ReferenceLevel))
+                    // The dialog can end in either direction; the level is created in that one.
+                    bool createBelow = !formLevelCreation.IsCreateAbove();
+                    if (null != (createBelow ? ProjectExplorerCommands.CreateLevelBelow(treeViewStructure.ActiveItemName, formLevelCreation.LevelName,
+                            formLevelCreation.LevelHeight, formLevelCreation.LevelAltitude, formLevelCreation.ReferenceLevel)
+                        : ProjectExplorerCommands.CreateLevelAbove(treeViewStructure.ActiveItemName, formLevelCreation.LevelName,
+                            formLevelCreation.LevelHeight, formLevelCreation.ReferenceLevel, formLevelCreation.LevelAltitude)))
                     {
                         ProjectExplorerCommands.DropNodeOn(treeViewStructure.ActiveItemName, TreeViewType.kLevel,
-                            formLevelCreation.LevelName, formLevelCreation.ReferenceLevel, true);
+                            formLevelCreation.LevelName, formLevelCreation.ReferenceLevel, createBelow);
 
                         CreateLevelsTree();
 
@@ -1117,7 +1121,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                         if (Utils.CurrentWorkPlanesControl != null)
                         {
                             ProjectExplorerCommands.DropNodeOn(treeViewStructure.ActiveItemName, TreeViewType.kWorkPlane,
-                            formLevelCreation.LevelName, formLevelCreation.ReferenceLevel, true);
+                            formLevelCreation.LevelName, formLevelCreation.ReferenceLevel, createBelow);
                             Utils.CurrentWorkPlanesControl.Update();
                         }
                     }
@@ -1147,13 +1151,16 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                     //2. Add new offset labels on all levels
                     string currentLevelName = Utils.ReadPrompt(Strings.StringLevel, "Level") + " " + nextLevelNumber.ToString();
 
-                    // If the relative height call returns 0, the absolute call is skipped by the
-                    // && and the default level height is used as the elevation. If only the
-                    // absolute call returns 0, its output is used unchanged. Example: absolute
-                    // 3000 and height 3500 give 6500.
+                    // A zero result from the height call falls back to the default level height.
+                    // The absolute elevation is raised only when its own call succeeds. Example:
+                    // absolute 3000 and height 3500 give 6500.
                     double baseLevelOffset = defaultLevelHeight;
                     double currentAbsoluteElevation = defaultLevelHeight;
-                    if (referenceLevel.CalculateMainPlaneHeight(out baseLevelOffset) != 0 && referenceLevel.CalculateMainPlaneAbsoluteHeight(out currentAbsoluteElevation) != 0)
+                    if (referenceLevel.CalculateMainPlaneHeight(out baseLevelOffset) == 0)
+                    {
+                        baseLevelOffset = defaultLevelHeight;
+                    }
+                    if (referenceLevel.CalculateMainPlaneAbsoluteHeight(out currentAbsoluteElevation) != 0)
                     {
                         currentAbsoluteElevation += baseLevelOffset;
                     }
