@@ -9,6 +9,7 @@ using System.Windows.Media;
 using Autodesk.AdvanceSteel.BuildingStructure;
 using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.DocumentManagement;
+using Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess;
 using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using Autodesk.AdvanceSteel.ProjectExplorer.Properties;
 
@@ -43,7 +44,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 		public static bool HoldCreateAbove;
 		public static bool HoldHeight;
 		public static bool lastLevelAbove = true;
-		public static double FormLevelCreationDefaultHeight;
+		public static double FormLevelCreationDefaultHeight = AstorSettings.Instance.GetDefaultDouble("C0_LevelHeight");
 
 		/// <summary>
 		/// The text for the last check-out request, for when the check-out fails.
@@ -230,7 +231,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 			List<string> selected = tree.SelectedTVItems.OfType<WPFTreeViewItem>().Select(item => item.TVIName).ToList();
 
 			tree.Items.Clear();
-			tree.SelectedTVItems.Clear();
+			// A new list, so that a caller walking the old selection can go on.
+			tree.SelectedTVItems = [];
 			tree.ActiveItem = null;
 			if (root != null)
 				AddItems(tree, tree.Items, root, BuildingStructureManager.getBuildingStructureManager()?.CurrentBSO, expanded, selected);
@@ -273,7 +275,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 						_ => 0
 					};
 					bool active = related == current || (current != null && related == current.CurrentLevel);
-					if (visible != 0 || active)
+					// The current structure has no visibility of its own and shows on.
+					if (visible != 0 || related == current)
 						item.AddStatus(TreeViewItemStatus.kOn);
 					if (active)
 					{
