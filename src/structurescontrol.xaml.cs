@@ -2075,10 +2075,10 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             {
                 LocalTransactionManager.BeginSafeCode();
 
-                // Only level folders are handled. Every level under the folder is checked out one
-                // by one, and the warning text is set once after the loop. Other tree types do
-                // nothing.
-                if (TreeViewType.kLevel == tvType)
+                // Level and model-view folders are handled. Every item under the folder is checked
+                // out one by one as its kind, and the warning text is set once after the loop.
+                // Other tree types do nothing.
+                if (TreeViewType.kLevel == tvType || TreeViewType.kModelView == tvType)
                 {
                     BuildingStructureTreeObjectData folderNode = ProjectExplorerInquirer.GetTreeNode(ProjectExplorerInquirer.GetTreeRoot(treeViewStructure.ActiveItemName, tvType), folderName);
                     List<string> levelNames = new List<string>();
@@ -2086,7 +2086,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
                     for (int i = 0; i < levelNames.Count; i++)
                     {
-                        ProjectExplorerCommands.CheckOutObject(treeViewStructure.ActiveItemName, levelNames[i], TreeViewItemType.kLevel, false);
+                        ProjectExplorerCommands.CheckOutObject(treeViewStructure.ActiveItemName, levelNames[i], TreeViewType.kLevel == tvType ? TreeViewItemType.kLevel : TreeViewItemType.kModelView, false);
                     }
                     Utils.SetCheckOutErrorMessageInfo(Strings.StringCheckOutWarningText, "The following items could not be checked out: ");
                 }
