@@ -49,6 +49,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 ControlNameText.ToolTip = Utils.ReadPrompt(Strings.StringGroupNameTooltip, "The name of the group");
                 buttonOK.Content = Utils.ReadPrompt(Strings.StringOK, "_OK");
                 buttonCancel.Content = Utils.ReadPrompt(Strings.StringCancel, "_Cancel");
+                buttonHelp.Content = Utils.ReadPrompt(Strings.StringHelp, "_Help");
             }
             catch (System.Exception Ex)
             {
