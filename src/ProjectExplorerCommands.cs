@@ -1104,10 +1104,10 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             // The command is run only when the group exists in the named
                             // structure. It works on the current selection in the drawing.
                             CastorCommand.RunCommand("AstM11CommAddToGroup \"" + ToCommandArgument(groupName) + "\"");
-                            // The group is re-applied with its current visibility after elements
-                            // are added, so the newly attached elements follow the group's on or
-                            // off state.
-                            TurnItemOnOff(groupName, group.Visible == 1 ? true : false, TreeViewType.kGroup);
+                            // The group's current visibility is written again after elements are
+                            // added, even though unchanged (TurnItemOnOff would skip it), so the
+                            // newly attached elements follow the group's on or off state.
+                            group.Visible = group.Visible;
                         }
                     }
                 }
@@ -1214,6 +1214,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             // Only this group's object is checked out completely, with partial set
                             // to false.
                             CheckOutObject(group.GetObjectId(), false);
+                            retValue = true;
                         }
                     }
                 }

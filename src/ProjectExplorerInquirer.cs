@@ -1360,7 +1360,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             {
                 LocalTransactionManager.BeginSafeCode();
 
-                result = BuildingStructureFunctionalities.isGroupContentCheckedOut(GetObjectsGroup(structureName, groupName));
+                result = BuildingStructureFunctionalities.isGroupContentPartiallyCheckedOut(GetObjectsGroup(structureName, groupName));
 
                 LocalTransactionManager.EndSafeCode();
             }

@@ -68,6 +68,12 @@ namespace Autodesk.AdvanceSteel.BuildingStructure
 			return group != null && group.LinkedObjects.TrueForAll(element => !element.IsReadOnlyInWorkingDb() && !element.IsPartialCOInWorkingDb());
 		}
 
+		/// <summary>Whether the group exists and an object in it is checked out in part only.</summary>
+		public static bool isGroupContentPartiallyCheckedOut(ObjectsGroup group)
+		{
+			return group != null && group.LinkedObjects.Exists(element => element.IsPartialCOInWorkingDb());
+		}
+
 		/// <summary>Records that the views' clipping was asked to follow the levels.</summary>
 		public static void updateClips(int mode)
 		{

@@ -202,8 +202,8 @@ namespace ProjectExplorer.Tests
 			ProjectExplorerCommands.AddElementsToGroup(StructureName, "Posts");
 			ProjectExplorerCommands.AddElementsToGroup(StructureName, "Columns");
 			ProjectExplorerCommands.RemoveElementsFromGroup(StructureName, "Beams \"main\"\n");
-			ProjectExplorerCommands.CheckOutGroup(StructureName, "Posts");
-			ProjectExplorerCommands.CheckOutGroup(StructureName, "Columns");
+			Assert.True(ProjectExplorerCommands.CheckOutGroup(StructureName, "Posts"));
+			Assert.False(ProjectExplorerCommands.CheckOutGroup(StructureName, "Columns"));
 			ProjectExplorerCommands.CheckOutObject(StructureName, "Posts", TreeViewItemType.kGroups, true);
 			Assert.Equal(new[]
 			{

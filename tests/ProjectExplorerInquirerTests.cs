@@ -1,5 +1,6 @@
 using System;
 using Autodesk.AdvanceSteel.BuildingStructure;
+using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using Autodesk.AdvanceSteel.ProjectExplorer;
@@ -191,6 +192,14 @@ namespace ProjectExplorer.Tests
 			Assert.False(ProjectExplorerInquirer.IsItemPartiallyCheckedOut(StructureName, "Beams", TreeViewItemType.kGroups));
 			Assert.False(ProjectExplorerInquirer.IsItemCheckedOut("", "", TreeViewItemType.kStructure));
 			Assert.False(ProjectExplorerInquirer.IsItemPartiallyCheckedOut(StructureName, "", TreeViewItemType.kStructure));
+
+			// A group's content: complete when every object is, partial when any object is.
+			group.LinkedObjects.Add(new ConstructionElement());
+			Assert.True(ProjectExplorerInquirer.IsGroupContentCheckedOut(StructureName, "Beams"));
+			Assert.False(ProjectExplorerInquirer.IsGroupContentPartiallyCheckedOut(StructureName, "Beams"));
+			group.LinkedObjects.Add(new ConstructionElement { PartialCOInWorkingDb = true });
+			Assert.False(ProjectExplorerInquirer.IsGroupContentCheckedOut(StructureName, "Beams"));
+			Assert.True(ProjectExplorerInquirer.IsGroupContentPartiallyCheckedOut(StructureName, "Beams"));
 		}
 
 		[Fact]
