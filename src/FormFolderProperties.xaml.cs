@@ -26,7 +26,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
             ControlNameValue.Text = folderName;
 
-            ControlNameText.IsEnabled = !isPanelLocked;
+            ControlNameValue.IsEnabled = !isPanelLocked;
         }
 
         public string FolderName

@@ -104,8 +104,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 mainWorkingPlaneCheckedOut = ProjectExplorerInquirer.IsItemCheckedOut(CurrentBSOName, mainWorkingPlaneName, TreeViewItemType.kWorkPlane)
                                              || ProjectExplorerInquirer.IsItemPartiallyCheckedOut(CurrentBSOName, mainWorkingPlaneName, TreeViewItemType.kWorkPlane);
             }
-            //the other working planes checkout affects the height of the current level
-            LevelObject lvlObject2 = ProjectExplorerInquirer.GetLevelObject(CurrentBSOName, currentLevelName);
+            //the base level's main working plane checkout affects the height of the current level
+            LevelObject lvlObject2 = ProjectExplorerInquirer.GetLevelObject(CurrentBSOName, referenceLevelName);
             if (null != lvlObject2)
             {
                 string mainWorkingPlaneName = lvlObject2.MainWorkingPlane.Parent.GetStructureItemName(lvlObject2.MainWorkingPlane);

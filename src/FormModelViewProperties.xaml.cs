@@ -52,7 +52,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             // unchanged name enables OK even when it is in the list; an empty or null name leaves
             // OK disabled.
             ControlNameValue.Text = modelViewName;
-            ControlNameText.IsEnabled = !isPanelLocked;
+            ControlNameValue.IsEnabled = !isPanelLocked;
         }
 
         /// <summary>

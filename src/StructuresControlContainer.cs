@@ -64,9 +64,11 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 				LocalTransactionManager.BeginSafeCode();
 
                 IntPtr currentBuildingStructureManager = ProjectExplorerInquirer.GetCurrentBuildingStructureManager();
-				// Only the model layout gets its own mapped view. Add throws on a duplicate key,
-				// so callers must first check with GetCurrentStructuresControl.
-				if (DWGTableUtilities.isActiveLayoutModel())
+				// Only the model layout of a current manager gets its own mapped view; with a zero
+				// handle, which GetCurrentStructuresControl never looks up, the fallback view is
+				// used. Add throws on a duplicate key, so callers must first check with
+				// GetCurrentStructuresControl.
+				if (DWGTableUtilities.isActiveLayoutModel() && !IntPtr.Zero.Equals(currentBuildingStructureManager))
 				{
 					currentStructuresControl = new StructuresControl(parentControlBarHandle, single, false);
 					buildingStructuresMap.Add(currentBuildingStructureManager, currentStructuresControl);
@@ -75,8 +77,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 {
                     if (emptyStructureControl == null)
                     {
-                        // Created lazily and reused for every non-model layout; it is never put in
-                        // the map.
+                        // Created lazily and reused for every non-model layout and zero handle; it
+                        // is never put in the map.
                         emptyStructureControl = new StructuresControl(parentControlBarHandle, single, false);
                     }
                     currentStructuresControl = emptyStructureControl;
@@ -171,6 +173,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 		/// </summary>
 		public void SetWorkPlanesVisibility(bool bVisible)
 		{
+			// Views created later take the shared mode, even when no view exists now.
+			Utils.isSingle = !bVisible;
 			foreach (KeyValuePair<IntPtr, StructuresControl> item in buildingStructuresMap)
 			{
 				if (item.Value != null)

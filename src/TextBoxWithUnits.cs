@@ -120,7 +120,10 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 		{
 			try
 			{
-				if (MyUnits == null || MyUnits.GetUnit(Unit.eUnitType.kLength).IsValid(Text))
+				// A negative length counts as invalid text when AllowNegativeValues is false.
+				bool negative = MyUnits != null ? MyUnits.GetUnit(Unit.eUnitType.kLength).IsValid(Text) && MyUnits.GetUnit(Unit.eUnitType.kLength).GetDoubleValue(Text) < 0
+					: double.TryParse(Text, out double parsed) && parsed < 0;
+				if ((MyUnits == null || MyUnits.GetUnit(Unit.eUnitType.kLength).IsValid(Text)) && (AllowNegativeValues || !negative))
 				{
 					if (MyUnits != null)
 					{

@@ -9,16 +9,25 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         public WPFTextBox()
         {
             // The HwndSource exists only once the box is in a visual tree, so the hook is attached
-            // on Loaded; loading again adds the hook again.
+            // on Loaded, and taken off again on Unloaded so that the window does not keep the box.
             Loaded += (sender, args) =>
             {
-                var source = System.Windows.PresentationSource.FromVisual(this) as HwndSource;
+                source = System.Windows.PresentationSource.FromVisual(this) as HwndSource;
                 if (source != null)
                 {
                     source.AddHook(ChildHwndSourceHook);
                 }
             };
+            Unloaded += (sender, args) =>
+            {
+                if (source != null)
+                {
+                    source.RemoveHook(ChildHwndSourceHook);
+                }
+            };
         }
+
+        HwndSource source;
 
         const uint DLGC_WANTARROWS = 0x0001;
         const uint DLGC_WANTTAB = 0x0002;

@@ -497,6 +497,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         // Top delete button click event handler
         void TopLvlDeleteButtonBottom_Click(object sender, RoutedEventArgs e)
         {
+            this.planeSupLastString = defaultNoName;
             ProjectExplorerCommands.ActivateWorkPlane((string)null, true);
             this.Update();
         }
@@ -504,6 +505,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         // Bottom delete button click event hanler
         void BottomLvlDeleteButtonBottom_Click(object sender, RoutedEventArgs e)
         {
+            this.planeInfLastString = defaultNoName;
             ProjectExplorerCommands.ActivateWorkPlane((string)null, false);
             this.Update();
         }

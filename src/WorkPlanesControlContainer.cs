@@ -51,8 +51,9 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 IntPtr currentBuilding = ProjectExplorerInquirer.GetCurrentBuildingStructureManager();
 
                 // Project Explorer side panel for this transaction can not be created,
-                // fallback to empty UI element.
-                if (Autodesk.AdvanceSteel.CADAccess.DWGTableUtilities.isActiveLayoutModel())
+                // fallback to empty UI element. So too without a current manager (zero handle),
+                // which GetCurrentWorkPlanesControl never looks up.
+                if (Autodesk.AdvanceSteel.CADAccess.DWGTableUtilities.isActiveLayoutModel() && currentBuilding != IntPtr.Zero)
                 {
                     workPlanesControl = new WorkPlanesControl(parentControlBarHandle, single, collapsed);
                     // Add throws on a duplicate key, so callers must check

@@ -27,7 +27,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             // enabled state comes from the same rules as user edits.
             ControlNameValue.Text = groupName;
 
-            ControlNameText.IsEnabled = !isPanelLocked;
+            ControlNameValue.IsEnabled = !isPanelLocked;
         }
 
         public string GroupName

@@ -23,8 +23,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
          // Set properties values
          ControlNameValue.Text = queryName;
-         // Only the label is disabled here; the text box itself stays editable.
-         ControlNameText.IsEnabled = !isPanelLocked;
+         ControlNameValue.IsEnabled = !isPanelLocked;
       }
 
       /// <summary>

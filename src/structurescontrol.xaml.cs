@@ -2271,6 +2271,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
                             ProjectExplorerCommands.DropNodeOn(treeViewStructure.ActiveItemName, TreeViewType.kWorkPlane, newName, parentFolder.Name, true);
                         }
+                        success = true;
                     }
                 }
 

@@ -462,8 +462,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             foreach (WPFTreeViewItem tviItem in items)
             {
                 // A target of type kGroups is refused when it shares a parent node with a dragged
-                // item.
-                if (tviDest.TVIType == TreeViewItemType.kGroups)
+                // item. A null item is refused below.
+                if (tviItem != null && tviDest.TVIType == TreeViewItemType.kGroups)
                 {
                     BuildingStructureTreeObjectData tvParent = ProjectExplorerInquirer.GetTreeParentNode(ProjectExplorerInquirer.GetTreeRoot(ProjectExplorerInquirer.GetActiveStructureName(), TreeViewType.kGroup), tviDest.TVIName);
                     BuildingStructureTreeObjectData tvParentTviItem = ProjectExplorerInquirer.GetTreeParentNode(ProjectExplorerInquirer.GetTreeRoot(ProjectExplorerInquirer.GetActiveStructureName(), TreeViewType.kGroup), tviItem.TVIName);
@@ -3799,7 +3799,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 {
                     if (item.Items[kk] is WPFTreeViewItem testWPFTVItem)
                     {
-                        if (includeFolders)
+                        if (!includeFolders)
                         {
                             if (!testWPFTVItem.HasStatus(TreeViewItemStatus.kFolder))
                             {
