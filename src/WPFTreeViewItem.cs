@@ -102,7 +102,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 // Only a click on the item's own icon toggles, and never while Ctrl is held, so
                 // plain text clicks and Ctrl clicks stay free for selection. The click bubbles on
                 // through the enclosing items, which leave it to the tree.
-                if (aItem != null && e.Source.GetType().Name == "Image" && e.Source == ((StackPanel)aItem.Header).Children[0] && !WPFParentTree.CtrlPressed)
+                if (aItem != null && e.Source == ((StackPanel)aItem.Header).Children[0] && !WPFParentTree.CtrlPressed)
                 {
                     bool bOn = true;
                     // Toggle: an entry that is on is turned off and any other entry is turned on,
