@@ -13,7 +13,7 @@ using UserControl = System.Windows.Controls.UserControl;
 namespace Autodesk.AdvanceSteel.ProjectExplorer
 {
     /// <summary>
-    /// Interaction logic for wpftreeview.xaml
+    /// Interaction logic for WPFTreeView.xaml
     /// </summary>
     public partial class WPFTreeView : TreeView
     {
