@@ -308,7 +308,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         {
             try
             {
-                AstHelp.showOnlineHelp((System.Windows.Forms.Control)null, "_ProjectExplorer_Level_Properties");
+                AstHelp.showOnlineHelp(null, "_ProjectExplorer_Level_Properties");
             }
             catch (System.Exception ex)
             {

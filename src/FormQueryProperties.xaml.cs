@@ -80,7 +80,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
          try
          {
             // Passing no Windows Forms owner lets the help open without a parent control.
-            DotNetRoots.AstHelp.showOnlineHelp((System.Windows.Forms.Control)null, "_ProjectExplorer_Query_Properties");
+            DotNetRoots.AstHelp.showOnlineHelp(null, "_ProjectExplorer_Query_Properties");
          }
          catch (Exception ex) { ExceptionHandler.Handle(ex); }
 

@@ -3,7 +3,6 @@ using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.Geometry;
 using System;
-using System.Windows.Forms;
 using Autodesk.AdvanceSteel.DotNetRoots.Units;
 
 namespace Autodesk.AdvanceSteel.ProjectExplorer

@@ -490,7 +490,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         {
             // Remove bottom level plane
             this.planeInfLastString = defaultNoName;
-            ProjectExplorerCommands.ActivateWorkPlane((string)null, false);
+            ProjectExplorerCommands.ActivateWorkPlane(null, false);
             this.Update();
         }
 
@@ -498,7 +498,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         void TopLvlDeleteButtonBottom_Click(object sender, RoutedEventArgs e)
         {
             this.planeSupLastString = defaultNoName;
-            ProjectExplorerCommands.ActivateWorkPlane((string)null, true);
+            ProjectExplorerCommands.ActivateWorkPlane(null, true);
             this.Update();
         }
 
@@ -506,7 +506,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         void BottomLvlDeleteButtonBottom_Click(object sender, RoutedEventArgs e)
         {
             this.planeInfLastString = defaultNoName;
-            ProjectExplorerCommands.ActivateWorkPlane((string)null, false);
+            ProjectExplorerCommands.ActivateWorkPlane(null, false);
             this.Update();
         }
 
