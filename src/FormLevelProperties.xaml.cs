@@ -105,10 +105,10 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                                              || ProjectExplorerInquirer.IsItemPartiallyCheckedOut(CurrentBSOName, mainWorkingPlaneName, TreeViewItemType.kWorkPlane);
             }
             //the base level's main working plane checkout affects the height of the current level
-            LevelObject lvlObject2 = ProjectExplorerInquirer.GetLevelObject(CurrentBSOName, referenceLevelName);
-            if (null != lvlObject2)
+            LevelObject baseLevelObject = ProjectExplorerInquirer.GetLevelObject(CurrentBSOName, referenceLevelName);
+            if (null != baseLevelObject)
             {
-                string mainWorkingPlaneName = lvlObject2.MainWorkingPlane.Parent.GetStructureItemName(lvlObject2.MainWorkingPlane);
+                string mainWorkingPlaneName = baseLevelObject.MainWorkingPlane.Parent.GetStructureItemName(baseLevelObject.MainWorkingPlane);
                 heightWorkingPlanesCheckedOut = ProjectExplorerInquirer.IsItemCheckedOut(CurrentBSOName, mainWorkingPlaneName, TreeViewItemType.kWorkPlane)
                                              || ProjectExplorerInquirer.IsItemPartiallyCheckedOut(CurrentBSOName, mainWorkingPlaneName, TreeViewItemType.kWorkPlane);
             }

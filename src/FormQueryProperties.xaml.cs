@@ -97,8 +97,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             {
                if (String.IsNullOrEmpty(ControlNameValue.Text) == false)
                {
-                  string newV = ControlNameValue.Text.Trim();
-                  if (String.IsNullOrEmpty(newV) == false && ExistingItems.Contains(newV) == false)
+                  string newName = ControlNameValue.Text.Trim();
+                  if (String.IsNullOrEmpty(newName) == false && ExistingItems.Contains(newName) == false)
                   {
                      buttonOK.IsEnabled = true;
                   }
@@ -108,7 +108,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                      // dialog opened with, so confirming an unchanged rename works. The comparison
                      // uses the trimmed text: opening with "Beams" and typing " Beams " keeps OK
                      // enabled.
-                     if(InitialName == newV)
+                     if(InitialName == newName)
                      {
                         buttonOK.IsEnabled = true;
                      }

@@ -824,12 +824,12 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
 
                         cm.Items.Add(mnuItem);
 
-                        MenuItem mnuItem2 = new();
-                        mnuItem2.Header = Utils.CreateStackPanelWithImageAndText(Utils.ReadPrompt(Strings.StringCreateModelView, "Create model view"), "Add", this);
-                        mnuItem2.Click += ContextMenu_CreateModelView;
+                        MenuItem mnuCreateModelView = new();
+                        mnuCreateModelView.Header = Utils.CreateStackPanelWithImageAndText(Utils.ReadPrompt(Strings.StringCreateModelView, "Create model view"), "Add", this);
+                        mnuCreateModelView.Click += ContextMenu_CreateModelView;
                         // Create model view is left enabled even when the panel is not checked
                         // out.
-                        cm.Items.Add(mnuItem2);
+                        cm.Items.Add(mnuCreateModelView);
                     }
                     break;
 
@@ -1918,8 +1918,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             mnuItem.Header = Utils.CreateStackPanelWithImageAndText(Utils.ReadPrompt(Strings.StringCheckOutFolderContents, "Check out"), "CheckOutFolderContents", this);
                             mnuItem.Click += ContextMenu_CheckOutFolderContents;
                             mnuItem.Tag = item.TVIName;
-                            FolderCheckOutStatus status1 = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
-                            if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut == status1 || FolderCheckOutStatus.kNotConnected == status1)
+                            FolderCheckOutStatus folderStatus = ProjectExplorerInquirer.GetFolderCheckOutStatus(ProjectExplorerInquirer.GetActiveStructureName(), item.TVIName, TVType);
+                            if (bIsLevelsFolder || FolderCheckOutStatus.kAllCheckedOut == folderStatus || FolderCheckOutStatus.kNotConnected == folderStatus)
                             {
                                 mnuItem.IsEnabled = false;
                             }
@@ -2547,8 +2547,8 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 BuildingStructureManager mngr = BuildingStructureManager.getBuildingStructureManager();
                 if (null != mngr)
                 {
-                    BuildingStructureObject doc = mngr.ListObject.GetStructure(ProjectExplorerInquirer.GetActiveStructureName());
-                    if (null != doc)
+                    BuildingStructureObject structure = mngr.ListObject.GetStructure(ProjectExplorerInquirer.GetActiveStructureName());
+                    if (null != structure)
                     {
                         List<string> handlesOn = new List<string>();
                         // With more than one selection, the selected groups are hidden and every
@@ -2571,7 +2571,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             {
                                 foreach (WPFTreeViewItem item in this.SelectedTVItems)
                                 {
-                                    ObjectsGroup group = doc.GroupsTreeObject.GetStructureItem(item.TVIName) as ObjectsGroup;
+                                    ObjectsGroup group = structure.GroupsTreeObject.GetStructureItem(item.TVIName) as ObjectsGroup;
                                     if (null != group)
                                     {
                                         handlesOn.Add(group.Handle);
@@ -2584,7 +2584,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             WPFTreeViewItem item = this.FindItem(mnu.Tag.ToString());
                             if (!item.HasStatus(TreeViewItemStatus.kReadOnly))
                             {
-                                ObjectsGroup group = doc.GroupsTreeObject.GetStructureItem(item.TVIName) as ObjectsGroup;
+                                ObjectsGroup group = structure.GroupsTreeObject.GetStructureItem(item.TVIName) as ObjectsGroup;
                                 if (null != group)
                                 {
                                     handlesOn.Add(group.Handle);
@@ -2592,7 +2592,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                             }
                         }
 
-                        foreach (BuildingStructureItem item in doc.GroupsTreeObject.StructureItems)
+                        foreach (BuildingStructureItem item in structure.GroupsTreeObject.StructureItems)
                         {
                             ObjectsGroup group = item as ObjectsGroup;
                             if (null != group)
@@ -3578,10 +3578,10 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                                     BuildingStructureManager mngr = BuildingStructureManager.getBuildingStructureManager();
                                     if (mngr != null)
                                     {
-                                        BuildingStructureObject doc = mngr.CurrentBSO;
-                                        if (doc != null)
+                                        BuildingStructureObject structure = mngr.CurrentBSO;
+                                        if (structure != null)
                                         {
-                                            ObjectsGroup group = doc.GroupsTreeObject.GetStructureItem(tvi.TVIName) as ObjectsGroup;
+                                            ObjectsGroup group = structure.GroupsTreeObject.GetStructureItem(tvi.TVIName) as ObjectsGroup;
                                             if (null != group)
                                             {
                                                 // For a group, activation toggles visibility: a

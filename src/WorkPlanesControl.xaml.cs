@@ -106,7 +106,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             // Reads strings
             defaultFolderName = Utils.ReadPrompt(Strings.StringNewFolder, "New folder");
             defaultNoName = Utils.ReadPrompt(Strings.StringNoName, "None");
-            dafaultSelectPlane = Utils.ReadPrompt(Strings.StringSelectPlane, "Select work plane ...");
+            defaultSelectPlane = Utils.ReadPrompt(Strings.StringSelectPlane, "Select work plane ...");
             buttonStructuresText.Text = Utils.ReadPrompt(Strings.StringStructures, "Structures");
             buttonWorkPlanesText.Text = Utils.ReadPrompt(Strings.StringWorkPlanes, "Work Planes");
 
@@ -389,13 +389,13 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 {
                     this.Button_Click(sender, e);
                 }
-                this.textWorkPlaneSup.Text = dafaultSelectPlane;
+                this.textWorkPlaneSup.Text = defaultSelectPlane;
                 if (this.planeInfIsSelected)
                 {
                     this.planeInfIsSelected = false;
                     // The bottom text is restored only if it still shows the select prompt, so a
                     // name set in the meantime is kept.
-                    if (this.textWorkPlaneInf.Text.CompareTo(dafaultSelectPlane) == 0)
+                    if (this.textWorkPlaneInf.Text.CompareTo(defaultSelectPlane) == 0)
                     {
                         this.textWorkPlaneInf.Text = this.planeInfLastString;
                     }
@@ -463,11 +463,11 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 {
                     this.Button_Click(sender, e);
                 }
-                this.textWorkPlaneInf.Text = dafaultSelectPlane;
+                this.textWorkPlaneInf.Text = defaultSelectPlane;
                 if (this.planeSupIsSelected)
                 {
                     this.planeSupIsSelected = false;
-                    if (this.textWorkPlaneSup.Text.CompareTo(dafaultSelectPlane) == 0)
+                    if (this.textWorkPlaneSup.Text.CompareTo(defaultSelectPlane) == 0)
                     {
                         this.textWorkPlaneSup.Text = this.planeSupLastString;
                     }
@@ -478,7 +478,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 {
                     this.expander.Visibility = System.Windows.Visibility.Visible;
                 }
-                WorkPlanesBottomSetTextWatitingStyle();
+                WorkPlanesBottomSetTextWaitingStyle();
                 WorkPlaneTopButtonSetNotSelectedStyle();
                 WorkPlaneBottomButtonSetSelectedStyle();
                 BottomLvlDeleteButtonSetInactiveStyle();
@@ -889,7 +889,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         }
 
         // Sets the bottom work plane text in not editable state but waiting for plane selection
-        private void WorkPlanesBottomSetTextWatitingStyle()
+        private void WorkPlanesBottomSetTextWaitingStyle()
         {
             Utils.SetStyle(this.textWorkPlaneInf, "WorkPlanesInputTextBlockStyleWaiting", this);
         }
@@ -1483,6 +1483,6 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         // Text for no work plane
         string defaultNoName = "None";
         // Text for select plane
-        string dafaultSelectPlane = "Select work plane ...";
+        string defaultSelectPlane = "Select work plane ...";
     }
 }
