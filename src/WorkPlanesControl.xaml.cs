@@ -326,10 +326,6 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
         private IntPtr ChildHwndSourceHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             IntPtr ret = IntPtr.Zero;
-            const uint DLGC_WANTARROWS = 0x0001;	// Control wants arrow keys
-            const uint DLGC_WANTALLKEYS = 0x0004;	// Control wants all keys
-            const uint DLGC_HASSETSEL = 0x0008;	// Understands EM_SETSEL message
-            const uint WM_GETDLGCODE = 0x0087;
 
             switch (msg)
             {
