@@ -1190,7 +1190,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                     }
                     else
                     {
-                        var bsObject = type != TreeViewItemType.kStructure ? bsManager.ListObject.GetStructure(structureName) : null;
+                        var bsObject = bsManager.ListObject.GetStructure(structureName);
                         if (bsObject != null)
                         {
                             switch (type)
