@@ -5,7 +5,6 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
     using System.Windows;
     using System.Windows.Controls;
     using Autodesk.AdvanceSteel.CADAccess;
-    using Autodesk.AdvanceSteel.ProjectExplorer;
 
     public partial class FormGroupProperties : Window
     {

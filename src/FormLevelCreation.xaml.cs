@@ -1,4 +1,3 @@
-using Autodesk.AdvanceSteel.ProjectExplorer;
 using System;
 using System.Collections.Generic;
 using Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess;
@@ -181,7 +180,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
       }
       // The none entry is appended last, so the list is never empty and Items[0] is a real level
       // whenever one passed the filter.
-      NoReferenceLevel = Utils.ReadPrompt(Strings.StringNone, "<None>"); ;
+      NoReferenceLevel = Utils.ReadPrompt(Strings.StringNone, "<None>");
       ControlReferenceLevelValue.Items.Add(NoReferenceLevel);
 
       if (string.IsNullOrEmpty(referenceLevelName))
@@ -445,7 +444,7 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             ControlReferenceLevelValue.Items.Add(item);
         }
       }
-      NoReferenceLevel = Utils.ReadPrompt(Strings.StringNone, "<None>"); ;
+      NoReferenceLevel = Utils.ReadPrompt(Strings.StringNone, "<None>");
       ControlReferenceLevelValue.Items.Add(NoReferenceLevel);
       ControlReferenceLevelValue.SelectedItem = PreviousLvlBelowBaseLevel;
       if (ControlReferenceLevelValue.SelectedItem == null)
