@@ -1991,11 +1991,11 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
             {
                 LocalTransactionManager.BeginSafeCodeUndo();
 
-                bool isUnlocked = !IsGroupsPanelCheckedOut;
+                bool isPanelLocked = !IsGroupsPanelCheckedOut;
                 List<string> allGroups = ProjectExplorerInquirer.GetAllItems(treeViewStructure.ActiveItemName, TreeViewType.kGroup);
                 // Returns true only when the dialog is accepted. The rename then checks for name
                 // clashes again.
-                FormGroupProperties formGroupProperties = new FormGroupProperties(isUnlocked, groupName, allGroups);
+                FormGroupProperties formGroupProperties = new FormGroupProperties(isPanelLocked, groupName, allGroups);
                 Utils.SetWindowOwner(this, formGroupProperties);
                 if (formGroupProperties.ShowDialog() == true)
                 {
@@ -2036,23 +2036,23 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 LocalTransactionManager.BeginSafeCodeUndo();
 
                 FolderCheckOutStatus status = ProjectExplorerInquirer.GetFolderCheckOutStatus(treeViewStructure.ActiveItemName, folderName, tvType);
-                bool isUnlocked = false;
+                bool isPanelLocked = false;
                 // Only levels and model views read a panel state. For any other type, the folder
                 // dialog gets false. Names in the work-plane tree always count as existing.
                 if (TreeViewType.kLevel == tvType)
                 {
-                    isUnlocked = !IsLevelsPanelCheckedOut;
+                    isPanelLocked = !IsLevelsPanelCheckedOut;
                 }
                 else if (TreeViewType.kModelView == tvType)
                 {
-                    isUnlocked = !IsModelViewsPanelCheckedOut;
+                    isPanelLocked = !IsModelViewsPanelCheckedOut;
                 }
 
                 bool showScaleHideOptions = false;
                 List<string> existingFolders = ProjectExplorerInquirer.GetAllItems(treeViewStructure.ActiveItemName, tvType);
                 existingFolders.AddRange(ProjectExplorerInquirer.GetFolders(treeViewStructure.ActiveItemName, TreeViewType.kWorkPlane));
 
-                FormFolderProperties formFolderProperties = new FormFolderProperties(status, isUnlocked,
+                FormFolderProperties formFolderProperties = new FormFolderProperties(status, isPanelLocked,
                     folderName, existingFolders, showScaleHideOptions);
                 Utils.SetWindowOwner(this, formFolderProperties);
 

@@ -1196,16 +1196,16 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 string structureName = ProjectExplorerInquirer.GetActiveStructureName();
                 FolderCheckOutStatus cos = ProjectExplorerInquirer.GetFolderCheckOutStatus(structureName, folderName, tvType);
 
-                bool foldersControl = false;
-                bool workPlanesControl = false;
+                bool isLevelFolder = false;
+                bool isPanelLocked = false;
                 if (TreeViewType.kWorkPlane == tvType)
                 {
                     // True when the panel is locked, meaning not checked out. It is passed to the
                     // folder dialog.
-                    workPlanesControl = !this.IsWorkPlanesPanelCheckedOut;
+                    isPanelLocked = !this.IsWorkPlanesPanelCheckedOut;
                     // A folder whose name also appears among the level folders is not renamed from
                     // here, even if the dialog is confirmed.
-                    foldersControl = ProjectExplorerInquirer.GetFolders(ProjectExplorerInquirer.GetActiveStructureName(), TreeViewType.kLevel).Contains(folderName);
+                    isLevelFolder = ProjectExplorerInquirer.GetFolders(ProjectExplorerInquirer.GetActiveStructureName(), TreeViewType.kLevel).Contains(folderName);
                 }
 
                 // Gets the list of names in the data base
@@ -1214,9 +1214,9 @@ namespace Autodesk.AdvanceSteel.ProjectExplorer
                 // panels.
                 names.AddRange(ProjectExplorerInquirer.GetAllItems(structureName, TreeViewType.kLevel));
 
-                FormFolderProperties form = new FormFolderProperties(cos, workPlanesControl, folderName, names, foldersControl);
+                FormFolderProperties form = new FormFolderProperties(cos, isPanelLocked, folderName, names, isLevelFolder);
                 Utils.SetWindowOwner(this, form);
-                if ((form.ShowDialog() == true) && !foldersControl)
+                if ((form.ShowDialog() == true) && !isLevelFolder)
                 {
                     RenameFolder(folderName, form.FolderName, tvType);
                 }
